@@ -1,0 +1,16 @@
+using VelmeTo.Library.Comm;
+using System.Security.Cryptography;
+using System.Text.Json;
+using System.Windows;
+
+namespace VelmeTo;
+
+/// <summary>
+/// Connection settings used when the connection type is TCP.
+/// </summary>
+public class AppConfiguration_TCP()
+{
+    public byte DeviceId { get; set; }
+    public string Ip { get; set; }
+    public int Port { get; set; }
+}
