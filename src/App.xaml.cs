@@ -3,7 +3,6 @@ using System;
 using System.Configuration;
 using System.Windows;
 using Serilog;
-using Microsoft.Extensions.Configuration.FileExtensions;
 using Microsoft.Extensions.Configuration.Json;
 
 namespace VelmeTo;
