@@ -96,12 +96,12 @@ public partial class uc1_Tag : UserControl
 
     private void btnOpenSelectTag_Click(object sender, RoutedEventArgs e)
     {
-        App.ShowMessage("Not yet supported...", MessageType.Error);
+        popupOverlay.Visibility = Visibility.Visible;
     }
 
     private void btnReloadInventory_Click(object sender, RoutedEventArgs e)
     {
-        App.ShowMessage("Not yet supported...", MessageType.Error);
+        Inventory_Read();
     }
 
     private void lstTags_SelectionChanged(object sender, SelectionChangedEventArgs e)
