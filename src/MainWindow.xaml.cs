@@ -78,8 +78,9 @@ public partial class MainWindow : Window
         MessageHeader.Text = e.Type == MessageType.Info ? "Info" : "Error!";
         MessageBody.Text = e.Message;
 
-        // Slides in only when hidden; when already visible only the text and colour change.
-        if (MessagePopup.Visibility != Visibility.Visible)
+        // Slides in when hidden or not fully in (e.g. during a slide-out); when already shown only
+        // the text and colour change.
+        if (MessagePopup.Visibility != Visibility.Visible || MessagePopup.RenderTransform.Value.OffsetY != 0)
         {
             MessagePopup.Visibility = Visibility.Visible;
 
@@ -121,6 +122,7 @@ public partial class MainWindow : Window
     private async Task CloseMessagePopupAsync()
     {
         var tcs = new TaskCompletionSource<bool>();
+        var closingCts = popupCts;
 
         var slideOutAnimation = new DoubleAnimation
         {
@@ -130,7 +132,11 @@ public partial class MainWindow : Window
         };
         slideOutAnimation.Completed += (s, _) =>
         {
-            MessagePopup.Visibility = Visibility.Collapsed;
+            // A message that arrived during the slide-out keeps the popup shown.
+            if (closingCts == popupCts)
+            {
+                MessagePopup.Visibility = Visibility.Collapsed;
+            }
             tcs.SetResult(true);
         };
         MessagePopup.RenderTransform.BeginAnimation(TranslateTransform.YProperty, slideOutAnimation);

@@ -158,7 +158,11 @@ namespace VelmeTo
 			ManagerResultBase resp = await vm.RunBusyAsync(() => Task.Factory.StartNew<ManagerResultBase>(() => (App.AppData.DeviceManager as IDefaultUhfReaderManager).ResetROMParametersToDefault(ROMSections.General), TaskCreationOptions.LongRunning));
             if (resp.Success == true)
             {
-                await vm.RunBusyAsync(vm.GeneralSection_Read);
+                string readingError = await vm.RunBusyAsync(vm.GeneralSection_Read);
+                if (readingError != null)
+                {
+                    App.ShowMessage(readingError, MessageType.Error);
+                }
             }
             else
             {

@@ -21,6 +21,7 @@ namespace VelmeTo
         /// </summary>
         private DispatcherTimer _readTimer;
         private DispatcherTimer _obsoleteCheckTimer;
+        private bool _timerReadPending;
 
         /// <summary>
         /// Event Flag
@@ -44,8 +45,8 @@ namespace VelmeTo
             vm.ClearInventoryTags();
 
             _readTimer = new DispatcherTimer();
-            // Repeated reads run every 300 ms while started; a tick can begin before the previous
-            // awaited read has finished.
+            // Repeated reads run every 300 ms while started; a tick is skipped while the previous
+            // read has not finished.
             _readTimer.Interval = TimeSpan.FromMilliseconds(300);
             _readTimer.Tick += ReadTimer_Tick;
 
@@ -109,8 +110,9 @@ namespace VelmeTo
             vm.IsInventoryReading = false;
             vm.ClearInventoryTags();
 
-            // Detaches the handler so a reader that outlives this view no longer calls into it;
-            // the obsolete-check timer is not stopped here.
+            _obsoleteCheckTimer.Stop();
+
+            // Detaches the handler so a reader that outlives this view no longer calls into it.
             if (App.AppData.DeviceManager is IDefaultUhfReaderManager)
             {
                 ((IDefaultUhfReaderManager)App.AppData.DeviceManager).TagReceived -= Manager_TagReceived;
@@ -174,7 +176,16 @@ namespace VelmeTo
         /// <param name="e"></param>
         private async void ReadTimer_Tick(object? sender, EventArgs e)
         {
-            await Inventory_Read();
+            if (_timerReadPending) return;
+            _timerReadPending = true;
+            try
+            {
+                await Inventory_Read();
+            }
+            finally
+            {
+                _timerReadPending = false;
+            }
         }
 
         /// <summary>

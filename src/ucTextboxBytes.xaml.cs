@@ -13,10 +13,9 @@ public partial class ucTextboxBytes : UserControl
     private readonly DispatcherTimer _errorTimer;
     private bool _pendingShowError;
     /// <summary>
-    /// Static, so it is shared by every instance; it stops OnTextChanged from reformatting while
-    /// this control writes Text itself.
+    /// Stops OnTextChanged from reformatting while this control writes Text itself.
     /// </summary>
-    private static bool _suppressExternalUpdate = false;
+    private bool _suppressExternalUpdate = false;
 
     public ucTextboxBytes()
     {
@@ -73,7 +72,7 @@ public partial class ucTextboxBytes : UserControl
 
     private static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        if (d is ucTextboxBytes uc && !_suppressExternalUpdate)
+        if (d is ucTextboxBytes uc && !uc._suppressExternalUpdate)
         {
             uc.UpdateTextBoxFromProperty();
         }
