@@ -1,9 +1,7 @@
 using Microsoft.Extensions.Configuration;
 using System;
-using System.Configuration;
 using System.Windows;
 using Serilog;
-using Microsoft.Extensions.Configuration.Json;
 
 namespace VelmeTo;
 

@@ -1,7 +1,3 @@
-using System.Security.Cryptography;
-using System.Text.Json;
-using VelmeTo.Library.Comm;
-
 namespace VelmeTo;
 
 /// <summary>

@@ -1,8 +1,3 @@
-using VelmeTo.Library.Comm;
-using System.Security.Cryptography;
-using System.Text.Json;
-using System.Windows;
-
 namespace VelmeTo;
 
 /// <summary>

@@ -1,7 +1,5 @@
-using VelmeTo.Library.DeviceProtocols;
 using VelmeTo.Library.Hardware;
 using System.ComponentModel;
-using static VelmeTo.Library.DeviceProtocols.Decoders;
 
 
 namespace VelmeTo;
