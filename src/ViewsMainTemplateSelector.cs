@@ -20,9 +20,9 @@ public class ViewsMainTemplateSelector : DataTemplateSelector
     /// </summary>
     public override DataTemplate SelectTemplate(object item, DependencyObject container)
     {
-        if (item is ViewsMain)
+        if (item is ViewsMain view)
         {
-            switch ((ViewsMain)item)
+            switch (view)
             {
                 case ViewsMain.Configuration: return ConfigurationTemplate;
                 case ViewsMain.Maintenance: return MaintenanceTemplate;

@@ -96,7 +96,7 @@ namespace VelmeTo
         }
 
         /// <summary>
-        /// Event - UserContorol Unloaded
+        /// Event - UserControl Unloaded
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -113,9 +113,9 @@ namespace VelmeTo
             _obsoleteCheckTimer.Stop();
 
             // Detaches the handler so a reader that outlives this view no longer calls into it.
-            if (App.AppData.DeviceManager is IDefaultUhfReaderManager)
+            if (App.AppData.DeviceManager is IDefaultUhfReaderManager reader)
             {
-                ((IDefaultUhfReaderManager)App.AppData.DeviceManager).TagReceived -= Manager_TagReceived;
+                reader.TagReceived -= Manager_TagReceived;
             }
         }
 
@@ -126,15 +126,11 @@ namespace VelmeTo
         /// <param name="e"></param>
         private async void btnRead_Click(object sender, RoutedEventArgs e)
         {
-            DateTime currentTime = DateTime.Now;
-
             // Clearing the flag first makes a failed single read show its error, since errors are
             // only shown when repeated reading is off.
             vm.IsInventoryReading = false;
             // Command - inventory
             await vm.RunBusyAsync(async () => await Inventory_Read());
-
-            TimeSpan timeSpan = DateTime.Now - currentTime;
         }
 
         /// <summary>
