@@ -187,13 +187,13 @@ namespace VelmeTo
 			// antennas are sent too, with IsActive false.
 			ROMParameters_Antennas settings = new ROMParameters_Antennas()
 			{ 
-				Antennas = vm.Antennas.Select((vm, index) => new AntennaParameters 
+				Antennas = vm.Antennas.Select(antenna => new AntennaParameters 
 				{ 
-					Number = vm.Number,
-					TxPower = (ushort) (vm.TxPower * 100),
-					RxPower = (ushort) (vm.RxPower * 100),
-					IsActive = vm.IsActive,
-				}).ToList<AntennaParameters>()
+					Number = antenna.Number,
+					TxPower = (ushort) (antenna.TxPower * 100),
+					RxPower = (ushort) (antenna.RxPower * 100),
+					IsActive = antenna.IsActive,
+				}).ToList()
 			};
 
 			ManagerResultBase resp = await vm.RunBusyAsync(() => Task.Factory.StartNew<ManagerResultBase>(() => (App.AppData.DeviceManager as IDefaultUhfReaderManager).WriteROMParameters(ROMSections.Antennas, settings), TaskCreationOptions.LongRunning));
