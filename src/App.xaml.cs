@@ -61,7 +61,7 @@ public partial class App : Application
         // Clears any dictionaries set in App.xaml so the theme is applied only once.
         Resources.MergedDictionaries.Clear();
 
-        ResourceDictionary themeTheme = new ResourceDictionary
+        ResourceDictionary themeColors = new ResourceDictionary
         {
             Source = new Uri("/Styles/MelnoVio-Orange.xaml", UriKind.Relative)
         };
@@ -72,7 +72,7 @@ public partial class App : Application
         };
 
         // Order matters: later dictionaries override keys of earlier ones.
-        Resources.MergedDictionaries.Add(themeTheme);
+        Resources.MergedDictionaries.Add(themeColors);
         Resources.MergedDictionaries.Add(themeButton);
     }
 }
