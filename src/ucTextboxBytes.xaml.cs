@@ -64,7 +64,7 @@ public partial class ucTextboxBytes : UserControl
                 FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                 OnTextChanged));
 
-        public string Text
+    public string Text
     {
         get => (string)GetValue(TextProperty);
         set => SetValue(TextProperty, value);
@@ -121,7 +121,7 @@ public partial class ucTextboxBytes : UserControl
 
         // 3) Inserisci uno spazio ogni 2 caratteri
         //    es. "1234" => "12 34"
-        //    ma con Regex spezzo in redequesti:
+        //    ma con Regex spezzo in coppie:
         string formatted = string.Join(" ",
             Regex.Matches(raw, @"\w{1,2}").Cast<Match>().Select(m => m.Value));
 
